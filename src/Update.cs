@@ -138,7 +138,7 @@ namespace X3000_ControlCenterUpdate
             {
                 try
                 {
-                    File.Move(file.FullName, Directory.GetCurrentDirectory() + "\\" + file);
+                    File.Move(file.FullName, Directory.GetCurrentDirectory() + "\\" + file.Name);
                 }
                 catch (Exception ex)
                 {
