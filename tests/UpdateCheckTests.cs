@@ -1,5 +1,6 @@
 namespace X3000_ControlCenterUpdate.Tests
 {
+    using System;
     using System.IO;
     using Xunit;
 
@@ -36,6 +37,21 @@ namespace X3000_ControlCenterUpdate.Tests
 
             File.WriteAllText(Path.Combine(kassenverzeichnis, "controlcenter_kasse2.txt"), "1.0.0.0");
             Assert.True(UpdateCheck.ControlCenterClients(kassenverzeichnis, "1.0.0.1"));
+        }
+
+        [Fact]
+        public void X3000Service_NeedsInstalledServiceAndVersionFileAndComparesWithItsFamily()
+        {
+            Environment.SetEnvironmentVariable("SERVICES_DIR", TestUpdateServer.NewFolder());
+            File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("SERVICES_DIR"), "X3000_Kasse"), "Running");
+            var kassenverzeichnis = TestUpdateServer.NewFolder();
+            Assert.False(UpdateCheck.X3000Service("X3000_Kasse", kassenverzeichnis, "1.0.0.1", "2.0.0.1", "3.0.0.1", "4.0.0.1"));
+
+            Directory.CreateDirectory(Path.Combine(kassenverzeichnis, "X3000_Service"));
+            File.WriteAllText(Path.Combine(kassenverzeichnis, "X3000_Service", "X3000_Service_Version.txt"), "2.0.0.0");
+            Assert.True(UpdateCheck.X3000Service("X3000_Kasse", kassenverzeichnis, "1.0.0.1", "2.0.0.1", "3.0.0.1", "4.0.0.1"));
+            Assert.False(UpdateCheck.X3000Service("X3000_Kasse", kassenverzeichnis, "9.0.0.0", "2.0.0.0", "9.0.0.0", "9.0.0.0"));
+            Assert.False(UpdateCheck.X3000Service("X3000_Andere", kassenverzeichnis, "1.0.0.1", "2.0.0.1", "3.0.0.1", "4.0.0.1"));
         }
     }
 }

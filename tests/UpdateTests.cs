@@ -2,6 +2,7 @@ namespace X3000_ControlCenterUpdate.Tests
 {
     using System;
     using System.IO;
+    using System.Threading.Tasks;
     using Xunit;
 
     public class UpdateTests
@@ -74,6 +75,29 @@ namespace X3000_ControlCenterUpdate.Tests
             Update.ControlCenterClients(kassenverzeichnis, "1.0.0.1");
 
             Assert.False(File.Exists(Path.Combine(sourceDir, "X3000ControlCenterClient.exe")));
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public async Task X3000ServiceAsync_UnzipsPackageOfItsFamilyAndRestartsService(bool withWkcsetup)
+        {
+            TestUpdateServer.Publish("X3000_Service_1605.zip", "X3000_Service/X3000_Service.exe", "1605");
+            TestUpdateServer.Publish("X3000_Service_1606.zip", "X3000_Service/X3000_Service.exe", "1606");
+            TestUpdateServer.Publish("X3000_Service_1607.zip", "X3000_Service/X3000_Service.exe", "1607");
+            Environment.SetEnvironmentVariable("SERVICES_DIR", TestUpdateServer.NewFolder());
+            var service = Path.Combine(Environment.GetEnvironmentVariable("SERVICES_DIR"), "X3000_Kasse");
+            File.WriteAllText(service, "Running");
+            var kassenverzeichnis = TestUpdateServer.NewFolder();
+            Directory.CreateDirectory(Path.Combine(kassenverzeichnis, "X3000_Service"));
+            File.WriteAllText(Path.Combine(kassenverzeichnis, "X3000_Service", "X3000_Service_Version.txt"), "2.0.0.0");
+            var target = withWkcsetup ? Directory.CreateDirectory(Path.Combine(kassenverzeichnis, "wkcsetup")).FullName : kassenverzeichnis;
+
+            await Update.X3000ServiceAsync(kassenverzeichnis, "X3000_Kasse");
+
+            Assert.Equal("1606", File.ReadAllText(Path.Combine(target, "X3000_Service", "X3000_Service.exe")));
+            Assert.Equal(withWkcsetup, !File.Exists(Path.Combine(kassenverzeichnis, "X3000_Service", "X3000_Service.exe")));
+            Assert.Equal("Running", File.ReadAllText(service));
         }
 
         private static void inFolder(string dir, Action action)
