@@ -96,7 +96,8 @@ namespace X3000_ControlCenterUpdate
             {
                 try
                 {
-                    if (file.Extension == ".log" || 
+                    if (file.Extension == ".old" ||
+                        file.Extension == ".log" || 
                         file.Extension == ".lock" || 
                         file.Extension == ".bat" ||
                         file.Name.Contains("ControlCenterConfiguration") || 
@@ -233,6 +234,10 @@ namespace X3000_ControlCenterUpdate
             {
                 webClient.DownloadX3000Service1606Update(updatepackageTemp);
             }
+            else if (version.StartsWith("4"))
+            {
+                webClient.DownloadX3000Service1608Update(updatepackageTemp);
+            }
             else
             {
                 webClient.DownloadX3000Service1607Update(updatepackageTemp);
@@ -243,20 +248,32 @@ namespace X3000_ControlCenterUpdate
             // Dienst stoppen
             await ServiceManager.StopServiceAsync(x3000ServiceName, 60);
 
-            // neue Dateien in das Kassenverzeichnis bzw. in das WKC-Setup-Verzeichnis kopieren
-            if (Directory.Exists(kassenverzeichnis + "\\wkcsetup"))
+            try
             {
-                Zip.Unzip(tempUpdatedir + "\\" + updatepackageTemp, kassenverzeichnis + "\\wkcsetup");
+                // neue Dateien in das Kassenverzeichnis bzw. in das WKC-Setup-Verzeichnis kopieren
+                if (Directory.Exists(kassenverzeichnis + "\\wkcsetup"))
+                {
+                    Zip.Unzip(tempUpdatedir + "\\" + updatepackageTemp, kassenverzeichnis + "\\wkcsetup");
+                }
+                else
+                {
+                    Zip.Unzip(tempUpdatedir + "\\" + updatepackageTemp, kassenverzeichnis);
+                }
+
+                logger.Info("Unzip Update erfolgreich");
+
+                // temporären Ordner löschen
+                try
+                {
+                    Directory.Delete(tempUpdatedir, true);
+                }
+                catch { }
             }
-            else
+            finally
             {
-                Zip.Unzip(tempUpdatedir + "\\" + updatepackageTemp, kassenverzeichnis);
+                // Dienst starten
+                await ServiceManager.StartServiceAsync(x3000ServiceName, 60);
             }
-
-            logger.Info("Unzip Update erfolgreich");
-
-            // Dienst starten
-            await ServiceManager.StartServiceAsync(x3000ServiceName, 60);
         }
     }
 }

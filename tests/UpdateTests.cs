@@ -78,26 +78,48 @@ namespace X3000_ControlCenterUpdate.Tests
         }
 
         [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public async Task X3000ServiceAsync_UnzipsPackageOfItsFamilyAndRestartsService(bool withWkcsetup)
+        [InlineData(true, "2.0.0.0", "1606")]
+        [InlineData(false, "4.0.0.0", "1608")]
+        public async Task X3000ServiceAsync_UnzipsPackageOfItsFamilyAndRestartsService(bool withWkcsetup, string version, string line)
         {
-            TestUpdateServer.Publish("X3000_Service_1605.zip", "X3000_Service/X3000_Service.exe", "1605");
-            TestUpdateServer.Publish("X3000_Service_1606.zip", "X3000_Service/X3000_Service.exe", "1606");
-            TestUpdateServer.Publish("X3000_Service_1607.zip", "X3000_Service/X3000_Service.exe", "1607");
-            Environment.SetEnvironmentVariable("SERVICES_DIR", TestUpdateServer.NewFolder());
-            var service = Path.Combine(Environment.GetEnvironmentVariable("SERVICES_DIR"), "X3000_Kasse");
-            File.WriteAllText(service, "Running");
-            var kassenverzeichnis = TestUpdateServer.NewFolder();
-            Directory.CreateDirectory(Path.Combine(kassenverzeichnis, "X3000_Service"));
-            File.WriteAllText(Path.Combine(kassenverzeichnis, "X3000_Service", "X3000_Service_Version.txt"), "2.0.0.0");
+            foreach (var serviceLine in new[] { "1605", "1606", "1607", "1608" })
+            {
+                TestUpdateServer.Publish("X3000_Service_" + serviceLine + ".zip", "X3000_Service/X3000_Service.exe", serviceLine);
+            }
+
+            var kassenverzeichnis = newServiceKasse(version, out var service);
             var target = withWkcsetup ? Directory.CreateDirectory(Path.Combine(kassenverzeichnis, "wkcsetup")).FullName : kassenverzeichnis;
 
             await Update.X3000ServiceAsync(kassenverzeichnis, "X3000_Kasse");
 
-            Assert.Equal("1606", File.ReadAllText(Path.Combine(target, "X3000_Service", "X3000_Service.exe")));
+            Assert.Equal(line, File.ReadAllText(Path.Combine(target, "X3000_Service", "X3000_Service.exe")));
             Assert.Equal(withWkcsetup, !File.Exists(Path.Combine(kassenverzeichnis, "X3000_Service", "X3000_Service.exe")));
             Assert.Equal("Running", File.ReadAllText(service));
+        }
+
+        [Fact]
+        public async Task X3000ServiceAsync_RestartsServiceWhenPackageCannotBeUnzipped()
+        {
+            File.WriteAllText(Path.Combine(TestUpdateServer.Folder, "X3000_Service_1606.zip"), "kein Zip");
+            var kassenverzeichnis = newServiceKasse("2.0.0.0", out var service);
+
+            await Assert.ThrowsAnyAsync<Exception>(() => Update.X3000ServiceAsync(kassenverzeichnis, "X3000_Kasse"));
+
+            Assert.Equal("Running", File.ReadAllText(service));
+        }
+
+        /// <summary>
+        ///     Legt einen laufenden Dienst X3000_Kasse und ein Kassenverzeichnis mit der angegebenen Dienstversion an.
+        /// </summary>
+        private static string newServiceKasse(string version, out string service)
+        {
+            Environment.SetEnvironmentVariable("SERVICES_DIR", TestUpdateServer.NewFolder());
+            service = Path.Combine(Environment.GetEnvironmentVariable("SERVICES_DIR"), "X3000_Kasse");
+            File.WriteAllText(service, "Running");
+            var kassenverzeichnis = TestUpdateServer.NewFolder();
+            Directory.CreateDirectory(Path.Combine(kassenverzeichnis, "X3000_Service"));
+            File.WriteAllText(Path.Combine(kassenverzeichnis, "X3000_Service", "X3000_Service_Version.txt"), version);
+            return kassenverzeichnis;
         }
 
         private static void inFolder(string dir, Action action)

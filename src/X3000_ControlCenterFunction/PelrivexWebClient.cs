@@ -64,6 +64,15 @@ namespace X3000_ControlCenterFunction
             download("X3000_Service_1607.zip", fileName);
         }
 
+        /// <summary>
+        ///     Lädt das Updatepaket des X3000-Service 1608 herunter.
+        /// </summary>
+        /// <param name="fileName">Dateiname im Zielverzeichnis</param>
+        public void DownloadX3000Service1608Update(string fileName)
+        {
+            download("X3000_Service_1608.zip", fileName);
+        }
+
         private void download(string updatepackage, string fileName)
         {
             var updateServer = new Uri(ConfigurationManager.AppSettings["UpdateServer"]);
