@@ -51,6 +51,20 @@ namespace X3000_ControlCenterUpdate.Tests
         }
 
         /// <summary>
+        ///     Legt einen laufenden Dienst X3000_Kasse und ein Kassenverzeichnis mit der angegebenen Dienstversion an.
+        /// </summary>
+        public static string NewServiceKasse(string version, out string service)
+        {
+            Environment.SetEnvironmentVariable("SERVICES_DIR", NewFolder());
+            service = Path.Combine(Environment.GetEnvironmentVariable("SERVICES_DIR"), "X3000_Kasse");
+            File.WriteAllText(service, "Running");
+            var kassenverzeichnis = NewFolder();
+            Directory.CreateDirectory(Path.Combine(kassenverzeichnis, "X3000_Service"));
+            File.WriteAllText(Path.Combine(kassenverzeichnis, "X3000_Service", "X3000_Service_Version.txt"), version);
+            return kassenverzeichnis;
+        }
+
+        /// <summary>
         ///     Legt ein Updatepaket mit den angegebenen Dateien (Name, Inhalt) an.
         /// </summary>
         public static void Package(string zipPath, params string[] nameContentPairs)

@@ -1,6 +1,5 @@
 namespace X3000_ControlCenterUpdate.Tests
 {
-    using System;
     using System.IO;
     using Xunit;
 
@@ -42,16 +41,13 @@ namespace X3000_ControlCenterUpdate.Tests
         [Fact]
         public void X3000Service_NeedsInstalledServiceAndVersionFileAndComparesWithItsFamily()
         {
-            Environment.SetEnvironmentVariable("SERVICES_DIR", TestUpdateServer.NewFolder());
-            File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("SERVICES_DIR"), "X3000_Kasse"), "Running");
-            var kassenverzeichnis = TestUpdateServer.NewFolder();
-            Assert.False(UpdateCheck.X3000Service("X3000_Kasse", kassenverzeichnis, "1.0.0.1", "2.0.0.1", "3.0.0.1", "4.0.0.1"));
-
-            Directory.CreateDirectory(Path.Combine(kassenverzeichnis, "X3000_Service"));
-            File.WriteAllText(Path.Combine(kassenverzeichnis, "X3000_Service", "X3000_Service_Version.txt"), "2.0.0.0");
+            var kassenverzeichnis = TestUpdateServer.NewServiceKasse("2.0.0.0", out _);
             Assert.True(UpdateCheck.X3000Service("X3000_Kasse", kassenverzeichnis, "1.0.0.1", "2.0.0.1", "3.0.0.1", "4.0.0.1"));
             Assert.False(UpdateCheck.X3000Service("X3000_Kasse", kassenverzeichnis, "9.0.0.0", "2.0.0.0", "9.0.0.0", "9.0.0.0"));
             Assert.False(UpdateCheck.X3000Service("X3000_Andere", kassenverzeichnis, "1.0.0.1", "2.0.0.1", "3.0.0.1", "4.0.0.1"));
+
+            File.Delete(Path.Combine(kassenverzeichnis, "X3000_Service", "X3000_Service_Version.txt"));
+            Assert.False(UpdateCheck.X3000Service("X3000_Kasse", kassenverzeichnis, "1.0.0.1", "2.0.0.1", "3.0.0.1", "4.0.0.1"));
         }
     }
 }

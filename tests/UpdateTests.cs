@@ -87,7 +87,7 @@ namespace X3000_ControlCenterUpdate.Tests
                 TestUpdateServer.Publish("X3000_Service_" + serviceLine + ".zip", "X3000_Service/X3000_Service.exe", serviceLine);
             }
 
-            var kassenverzeichnis = newServiceKasse(version, out var service);
+            var kassenverzeichnis = TestUpdateServer.NewServiceKasse(version, out var service);
             var target = withWkcsetup ? Directory.CreateDirectory(Path.Combine(kassenverzeichnis, "wkcsetup")).FullName : kassenverzeichnis;
 
             await Update.X3000ServiceAsync(kassenverzeichnis, "X3000_Kasse");
@@ -101,25 +101,11 @@ namespace X3000_ControlCenterUpdate.Tests
         public async Task X3000ServiceAsync_RestartsServiceWhenPackageCannotBeUnzipped()
         {
             File.WriteAllText(Path.Combine(TestUpdateServer.Folder, "X3000_Service_1606.zip"), "kein Zip");
-            var kassenverzeichnis = newServiceKasse("2.0.0.0", out var service);
+            var kassenverzeichnis = TestUpdateServer.NewServiceKasse("2.0.0.0", out var service);
 
             await Assert.ThrowsAnyAsync<Exception>(() => Update.X3000ServiceAsync(kassenverzeichnis, "X3000_Kasse"));
 
             Assert.Equal("Running", File.ReadAllText(service));
-        }
-
-        /// <summary>
-        ///     Legt einen laufenden Dienst X3000_Kasse und ein Kassenverzeichnis mit der angegebenen Dienstversion an.
-        /// </summary>
-        private static string newServiceKasse(string version, out string service)
-        {
-            Environment.SetEnvironmentVariable("SERVICES_DIR", TestUpdateServer.NewFolder());
-            service = Path.Combine(Environment.GetEnvironmentVariable("SERVICES_DIR"), "X3000_Kasse");
-            File.WriteAllText(service, "Running");
-            var kassenverzeichnis = TestUpdateServer.NewFolder();
-            Directory.CreateDirectory(Path.Combine(kassenverzeichnis, "X3000_Service"));
-            File.WriteAllText(Path.Combine(kassenverzeichnis, "X3000_Service", "X3000_Service_Version.txt"), version);
-            return kassenverzeichnis;
         }
 
         private static void inFolder(string dir, Action action)
