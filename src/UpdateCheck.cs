@@ -66,8 +66,8 @@ namespace X3000_ControlCenterUpdate
             // Vorhandensein des Dienstes im System prüfen
             try
             {
-                var x3000ServiceExists = ServiceController.GetServices().Where(s => s.ServiceName == serviceName).FirstOrDefault();
-                if (x3000ServiceExists == null)
+                var x3000Service = ServiceController.GetServices().Where(s => s.ServiceName == serviceName).FirstOrDefault();
+                if (x3000Service == null)
                 {
                     return false;
                 }
