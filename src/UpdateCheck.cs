@@ -83,8 +83,7 @@ namespace X3000_ControlCenterUpdate
                 return false;
             }
 
-            var version = File.ReadAllLines(kassenverzeichnis + "\\X3000_Service\\X3000_Service_Version.txt").ElementAtOrDefault(0);
-            version = version ?? string.Empty;
+            var version = File.ReadAllLines(kassenverzeichnis + "\\X3000_Service\\X3000_Service_Version.txt").ElementAtOrDefault(0) ?? string.Empty;
 
             // Prüfe Vorhandensein eines Updates
             if (version.StartsWith("1") && ControlCenterDefault(version, newVersion1605))
