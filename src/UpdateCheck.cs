@@ -139,8 +139,8 @@ namespace X3000_ControlCenterUpdate
         {
             try
             {
-                var currentVersionArray = Array.ConvertAll(currentVersion.Split('.'), (s => long.Parse(s)));
-                var newVersionArray = Array.ConvertAll(newVersion.Split('.'), (s => long.Parse(s)));
+                var currentVersionArray = Array.ConvertAll(currentVersion.Split('.'), s => long.Parse(s));
+                var newVersionArray = Array.ConvertAll(newVersion.Split('.'), s => long.Parse(s));
 
                 long currentVersionLength = 0;
                 long newVersionLength = 0;
