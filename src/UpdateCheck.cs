@@ -142,13 +142,10 @@ namespace X3000_ControlCenterUpdate
                 var currentVersionArray = Array.ConvertAll(currentVersion.Split('.'), s => long.Parse(s));
                 var newVersionArray = Array.ConvertAll(newVersion.Split('.'), s => long.Parse(s));
 
-                long currentVersionLength = 0;
-                long newVersionLength = 0;
+                var currentVersionNumber = (currentVersionArray[0] * 100000000000) + (currentVersionArray[1] * 1000000000) + (currentVersionArray[2] * 100000) + currentVersionArray[3];
+                var newVersionNumber = (newVersionArray[0] * 100000000000) + (newVersionArray[1] * 1000000000) + (newVersionArray[2] * 100000) + newVersionArray[3];
 
-                currentVersionLength = (currentVersionArray[0] * 100000000000) + (currentVersionArray[1] * 1000000000) + (currentVersionArray[2] * 100000) + currentVersionArray[3];
-                newVersionLength = (newVersionArray[0] * 100000000000) + (newVersionArray[1] * 1000000000) + (newVersionArray[2] * 100000) + newVersionArray[3];
-
-                if (currentVersionLength < newVersionLength)
+                if (currentVersionNumber < newVersionNumber)
                     return true;
             }
             catch
